@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CloseApplication : MonoBehaviour
+{
+    public void CloseApp()
+    {
+        Application.Quit();
+    }
+}
