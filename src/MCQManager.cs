@@ -177,6 +177,7 @@ public class MCQManager : MonoBehaviourPunCallbacks
 
         if (changedProps.ContainsKey("IsMCQFinished") && (bool)changedProps["IsMCQFinished"] == true)
         {
+            playerAvatarContainer.GetChild(System.Array.IndexOf(PhotonNetwork.PlayerList, targetPlayer)).GetComponent<PlayerAvatarScript>().SetCompleted(true);
             UpdateWaitingPanelText();
             CheckAllPlayersFinished();
         }
@@ -260,9 +261,6 @@ public class MCQManager : MonoBehaviourPunCallbacks
                 resultArray[i] = -1;
             }
         }
-
-        Hashtable questionProps = new Hashtable { { "IsMCQFinished", true } };
-        PhotonNetwork.LocalPlayer.SetCustomProperties(questionProps);
 
         Dictionary<string, float> scores = new Dictionary<string, float>();
         foreach (var player in PhotonNetwork.PlayerList)

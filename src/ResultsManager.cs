@@ -39,6 +39,7 @@ public class ResultsManager : MonoBehaviour
         resultsText.text = resultDisplay;
 
         SaveResultsToFile(studentID, mcqName, selectedAnswers, totalCorrect);
+        SaveResultsToPlayFab(studentID, mcqName, answersDict, totalCorrect);
     }
     private void SaveResultsToFile(string studentID, string mcqName, int[] selectedAnswers, int totalCorrect)
     {
