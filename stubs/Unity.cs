@@ -221,12 +221,13 @@ namespace UnityEngine
 
         public static void NextFrame(Action action) => nextFrame.Add(action);
 
-        public static IEnumerable<GameObject> Objects() => roots.ToList().SelectMany(Active);
+        // The active objects of the scene and the roots instantiated beside it, taken at the call.
+        public static List<GameObject> Objects() => roots.SelectMany(Active).ToList();
 
         static IEnumerable<GameObject> Active(GameObject obj) =>
-            obj.activeSelf ? obj.transform.children.ToList().SelectMany(child => Active(child.gameObject)).Prepend(obj) : Enumerable.Empty<GameObject>();
+            obj.activeSelf ? obj.transform.children.SelectMany(child => Active(child.gameObject)).Prepend(obj) : Enumerable.Empty<GameObject>();
 
-        public static IEnumerable<Component> Components() => Objects().SelectMany(obj => obj.components).ToList();
+        public static List<Component> Components() => Objects().SelectMany(obj => obj.components).ToList();
 
         // One frame: a scene asked for loads, new components Start, last frame's callbacks come, the clock moves,
         // coroutines due resume, and destroys due happen at its end.
