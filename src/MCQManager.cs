@@ -92,7 +92,7 @@ public class MCQManager : MonoBehaviourPunCallbacks
         {
             GameObject toggleObj = Instantiate(answerTogglePrefab, answerContainer);
 
-            toggleObj.transform.localPosition = toggleSpawnPoints[i];
+            toggleObj.transform.localPosition = toggleSpawnPoints[i % toggleSpawnPoints.Length] + new Vector3(0, -500 * (i / toggleSpawnPoints.Length), 0);
 
             toggleObj.GetComponentInChildren<TMP_Text>().text = answers[i];
             UnityEngine.UI.Toggle toggle = toggleObj.GetComponent<UnityEngine.UI.Toggle>();
@@ -178,6 +178,16 @@ public class MCQManager : MonoBehaviourPunCallbacks
         if (changedProps.ContainsKey("IsMCQFinished") && (bool)changedProps["IsMCQFinished"] == true)
         {
             playerAvatarContainer.GetChild(System.Array.IndexOf(PhotonNetwork.PlayerList, targetPlayer)).GetComponent<PlayerAvatarScript>().SetCompleted(true);
+            UpdateWaitingPanelText();
+            CheckAllPlayersFinished();
+        }
+    }
+    public override void OnPlayerLeftRoom(Photon.Realtime.Player otherPlayer)
+    {
+        base.OnPlayerLeftRoom(otherPlayer);
+
+        if (resultsDelayCoroutine == null)
+        {
             UpdateWaitingPanelText();
             CheckAllPlayersFinished();
         }

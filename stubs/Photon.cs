@@ -61,6 +61,13 @@ namespace Photon.Realtime
             players.Add(player);
             return player;
         }
+
+        // For tests only: another client leaves this room.
+        public void RemovePlayer(Player player)
+        {
+            players.Remove(player);
+            PhotonNetwork.Report(callbacks => callbacks.OnPlayerLeftRoom(player));
+        }
     }
 }
 
@@ -95,6 +102,7 @@ namespace Photon.Pun
         public virtual void OnJoinedRoom() { }
         public virtual void OnJoinRoomFailed(short returnCode, string message) { }
         public virtual void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps) { }
+        public virtual void OnPlayerLeftRoom(Player otherPlayer) { }
     }
 
     public static class PhotonNetwork

@@ -177,6 +177,7 @@ namespace UnityEngine
     public record struct Vector3(float x, float y, float z)
     {
         public static Vector3 zero => default;
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     }
 
     public struct Quaternion

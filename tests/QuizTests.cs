@@ -83,12 +83,17 @@ public class QuizTests
     {
         EnterRoom();
         Player other = PhotonNetwork.CurrentRoom.AddPlayer("1002");
+        Player leaver = PhotonNetwork.CurrentRoom.AddPlayer("1003");
         Do("click start", "pick 2", "click next", "pick 2", "click next", "pick 3", "click next");
         string screen = Do("wait 10");
-        Assert.Contains("== Waiting panel ==\n1/2 players finished", screen);
+        Assert.Contains("== Waiting panel ==\n1/3 players finished", screen);
         Assert.Single(Regex.Matches(screen, "completed"));
 
         other.SetCustomProperties(new Hashtable { { "Score", 500f }, { "IsMCQFinished", true } });
+        Assert.Contains("2/3 players finished", Do("wait 1"));
+
+        // A player who leaves unfinished is no longer waited for.
+        PhotonNetwork.CurrentRoom.RemovePlayer(leaver);
         Engine.Frame();
         screen = Example.Screen();
         Assert.Contains("Starting in 3...", screen);
